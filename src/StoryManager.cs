@@ -450,13 +450,14 @@ public class StoryManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Restores the saved item and line index and the speaker position, then rebuilds the condition
-    /// lists.
+    /// Restores the saved item and line index, the speaker position and the player's name, then
+    /// rebuilds the condition lists.
     /// </summary>
     private void LoadProgress()
     {
         listOfConditionsGlobal = new List<string>();
         listOfConditionsCurrentChapter = new List<string>();
+        mainActorCustomName = PlayerPrefs.GetString("CustomPlayerName", mainActorCustomName);
 
         if (PlayerPrefs.HasKey("CurrentStoryItemIndex"))
         {

@@ -1,0 +1,115 @@
+using System.Collections.Generic;
+using System.Linq;
+using Anima2D;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityStandardAssets.ImageEffects;
+
+/// <summary>Prints what is on screen: visible texts, buttons, pictures, and what played since the last screen.</summary>
+public static class Screen
+{
+	/// <summary>The order of the character animators' Emotion values.</summary>
+	public static readonly string[] Emotions = { "neutral", "confused", "angry", "annoyed", "sad", "smirking", "worried", "surprised", "happy" };
+	static readonly string[] plainNames = { "Text", "Name", "Label", "Title", "Button", "Day", "Month" };
+	public static List<string> Played = new List<string>();
+	public static List<Button> Answers = new List<Button>();
+
+	public static void Install()
+	{
+		EngineLoop.SoundPlayed += s => Played.Add("played sound " + s.name);
+		EngineLoop.ParticlePlayed += p => Played.Add("played particles " + p.transform.parent.name + "/" + p.name);
+		EngineLoop.UrlOpened += u => Played.Add("opened " + u);
+	}
+
+	static string Label(GameObject go)
+	{
+		if (!plainNames.Contains(go.name))
+			return go.name;
+		Transform t = go.transform.parent;
+		while (t != null && (t.name.EndsWith("Holder") || t.name == "Body" || t.name == "Button"))
+			t = t.parent;
+		return (t == null ? "" : t.name + ".") + go.name;
+	}
+
+	public static string Render()
+	{
+		List<string> lines = new List<string>();
+		Answers.Clear();
+		Camera camera = Camera.main;
+		if (camera != null && camera.GetComponent<Grayscale>() != null && camera.GetComponent<Grayscale>().enabled)
+			lines.Add("(greyscale)");
+		foreach (GameObject root in EngineLoop.Roots)
+			if (root.name != "Host")
+				Walk(root, lines, null);
+		lines.AddRange(Played);
+		Played.Clear();
+		return string.Join("\n", lines);
+	}
+
+	static void Walk(GameObject go, List<string> lines, List<string> character)
+	{
+		if (!go.activeSelf)
+			return;
+		Animator animator = go.GetComponent<Animator>();
+		string state = animator == null ? null : animator.GetState(0);
+		if (state != null && (state.StartsWith("Hide") || state == "BGHide"))
+			return;
+		StoryCharacter storyCharacter = go.GetComponent<StoryCharacter>();
+		if (storyCharacter != null)
+		{
+			Animator emotion = go.transform.GetChild(0).GetComponent<Animator>();
+			int at = lines.Count;
+			lines.Add(go.name + (storyCharacter.actorIsSpecialType ? "" : " (" + Emotions[emotion.GetInteger("Emotion")] + ")"));
+			character = new List<string>();
+			WalkChildren(go, lines, character);
+			if (character.Count > 0)
+				lines[at] += ": " + string.Join(", ", character);
+			return;
+		}
+		if (go.transform.parent != null && go.transform.parent.name == "AnimatedMoments")
+			lines.Add("moment " + go.name + (state == null ? "" : " (" + state + ")"));
+		Button button = go.GetComponent<Button>();
+		if (button != null && go.GetComponent<ChoiceButton>() != null)
+		{
+			if (button.interactable)
+			{
+				Answers.Add(button);
+				Transform price = go.transform.Find("Price");
+				Transform thumb = go.transform.Find("ThumbMask/Thumb");
+				lines.Add(Answers.Count + ") " + go.transform.Find("Text").GetComponent<TextMeshProUGUI>().text
+					+ (price.gameObject.activeSelf ? " (" + price.GetComponent<TextMeshProUGUI>().text + ")" : "")
+					+ (thumb != null && thumb.GetComponent<Image>().sprite != null ? " <" + thumb.GetComponent<Image>().sprite.name + ">" : ""));
+			}
+			return;
+		}
+		Transform label = go.transform.Find("Label");
+		if (button != null && go.name != "TapArea" && button.interactable)
+			lines.Add("[" + go.name + "]" + (label != null ? " " + label.GetComponent<Text>().text : "") + (state == null ? "" : " (" + state + ")"));
+		string text = go.GetComponent<TextMeshProUGUI>() != null && go.GetComponent<TextMeshProUGUI>().enabled ? go.GetComponent<TextMeshProUGUI>().text
+			: go.GetComponent<Text>() != null && go.GetComponent<Text>().enabled ? go.GetComponent<Text>().text : "";
+		if (text.Length > 0 && !(go.name == "Label" && go.transform.parent.GetComponent<Button>() != null))
+			lines.Add(Label(go) + ": " + text);
+		string picture = go.GetComponent<Image>() != null && go.GetComponent<Image>().enabled && go.GetComponent<Image>().sprite != null ? go.GetComponent<Image>().sprite.name
+			: go.GetComponent<SpriteMeshInstance>() != null && go.GetComponent<SpriteMeshInstance>().spriteMesh != null ? go.GetComponent<SpriteMeshInstance>().spriteMesh.name
+			: go.GetComponent<SpriteRenderer>() != null && go.GetComponent<SpriteRenderer>().sprite != null ? go.GetComponent<SpriteRenderer>().sprite.name : null;
+		if (picture != null)
+		{
+			if (character != null)
+				character.Add(go.name + "=" + picture);
+			else
+				lines.Add(Label(go) + " <" + picture + ">");
+		}
+		if (go.GetComponent<AudioSource>() != null && go.GetComponent<AudioSource>().isPlaying)
+			lines.Add("sound " + go.name + " (loop)");
+		if (go.GetComponent<ParticleSystem>() != null && go.GetComponent<ParticleSystem>().isPlaying)
+			lines.Add("particles " + go.transform.parent.name + "/" + go.name + " (loop)");
+		WalkChildren(go, lines, character);
+	}
+
+	static void WalkChildren(GameObject go, List<string> lines, List<string> character)
+	{
+		for (int i = 0; i < go.transform.childCount; i++)
+			Walk(go.transform.GetChild(i).gameObject, lines, character);
+	}
+}

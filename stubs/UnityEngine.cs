@@ -793,7 +793,7 @@ namespace UnityEngine
 			return copy;
 		}
 
-		/// <summary>Destroys all but the DontDestroyOnLoad roots, has the host build the scene, wakes it and raises sceneLoaded.</summary>
+		/// <summary>Has the host build the scene, destroys the old one but its DontDestroyOnLoad roots, wakes the new one and raises sceneLoaded; an unknown scene is an error in the log.</summary>
 		public static void LoadScene(string name)
 		{
 			if (inFrame)
@@ -801,10 +801,6 @@ namespace UnityEngine
 				pendingScene = name;
 				return;
 			}
-			foreach (GameObject root in roots.ToList())
-				if (!root.keepOnLoad)
-					DestroyNow(root);
-			invokes.RemoveAll(i => i.target.IsGone);
 			List<GameObject> before = roots.ToList();
 			building = true;
 			bool known;
@@ -821,6 +817,10 @@ namespace UnityEngine
 				Debug.Log("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings.");
 				return;
 			}
+			foreach (GameObject root in before)
+				if (!root.keepOnLoad)
+					DestroyNow(root);
+			invokes.RemoveAll(i => i.target.IsGone);
 			foreach (GameObject root in roots.ToList())
 				if (!before.Contains(root))
 					Wake(root, true);

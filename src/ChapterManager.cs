@@ -24,12 +24,22 @@ public class ChapterManager : ScriptableObject {
 		public string hairstyleName;
 	}
 
+	// An outfit for Anima2D characters: the meshes for the StoryCharacter's three SpriteMeshInstances.
+	[System.Serializable]
+	public class ClothesAnima2D {
+		public Anima2D.SpriteMesh outfit;
+		public Anima2D.SpriteMesh sleeve_Left;
+		public Anima2D.SpriteMesh sleeve_Right;
+		public string outfitName;
+	}
+
 	[System.Serializable]
 	public class CharacterThumbnails {
 		public string actorName;
 		public Sprite thumbnail;
 		public ClothesSimple[] clothesSimple;
 		public HairstylesSimple[] hairstylesSimple;
+		public ClothesAnima2D[] clothesAnima2D;
 	}
 
 	public BgEffects backgroundEffects;
@@ -75,6 +85,16 @@ public class ChapterManager : ScriptableObject {
 		for(int i=0; i<characterThumbnails[actorIndex].clothesSimple.Length; i++)
 		{
 			if(characterThumbnails[actorIndex].clothesSimple[i].outfitName.Equals(clothesName))
+				return i;
+		}
+		return -1;
+	}
+
+	public int GetIndexOfClothesAnima2D(string clothesName, int actorIndex)
+	{
+		for(int i=0; i<characterThumbnails[actorIndex].clothesAnima2D.Length; i++)
+		{
+			if(characterThumbnails[actorIndex].clothesAnima2D[i].outfitName.Equals(clothesName))
 				return i;
 		}
 		return -1;

@@ -169,6 +169,31 @@ public class StoryCharacter : MonoBehaviour {
 
 	public void SetupOutfitForCharacter (string outfitName)
 	{
+		int indexOfActor = ScriptableObjectChapter.Instance.scriptableObj.GetIndexOfActor (this.name);
+
+		if (indexOfActor >= 0) {
+			int indexOfClothes;
+
+			// As with the simple-2D outfits, index 0 of clothesAnima2D must be the default outfit.
+			if (outfitName.Contains ("Default")) {
+				indexOfClothes = 0;
+			} else {
+				indexOfClothes = ScriptableObjectChapter.Instance.scriptableObj.GetIndexOfClothesAnima2D (outfitName, indexOfActor);
+			}
+
+			if (indexOfClothes >= 0) {
+				outfit.spriteMesh = ScriptableObjectChapter.Instance.scriptableObj.characterThumbnails [indexOfActor].clothesAnima2D [indexOfClothes].outfit;
+				leftSleeve.spriteMesh = ScriptableObjectChapter.Instance.scriptableObj.characterThumbnails [indexOfActor].clothesAnima2D [indexOfClothes].sleeve_Left;
+				rightSleeve.spriteMesh = ScriptableObjectChapter.Instance.scriptableObj.characterThumbnails [indexOfActor].clothesAnima2D [indexOfClothes].sleeve_Right;
+
+				PlayerPrefs.SetString ("ClothesChanged_" + this.name, outfitName);
+				PlayerPrefs.Save ();
+
+				if (StoryCharacter.deleteDressUpDueToResetProgress) {
+					StoryCharacter.deleteDressUpDueToResetProgress = false;
+				}
+			}
+		}
 	}
 
 

@@ -15,7 +15,7 @@ using UnityStandardAssets.ImageEffects;
 public static class Scenes
 {
 	public static readonly string[] Actors = { "Me", "Anna", "Ben" };
-	public static int ChapterCount = 3;
+	public static int ChapterCount = 4;
 	/// <summary>The ad controller's positions (its inspector list).</summary>
 	public static List<int> AdPositions = new List<int> { 2 };
 
@@ -72,6 +72,13 @@ public static class Scenes
 	static Animator Anim(GameObject go) { return go.AddComponent<Animator>(); }
 
 	static Sprite Art(string name) { return new Sprite { name = name }; }
+
+	static SpriteMesh Mesh(string name)
+	{
+		SpriteMesh mesh = ScriptableObject.CreateInstance<SpriteMesh>();
+		mesh.name = name;
+		return mesh;
+	}
 
 	static void MainCamera()
 	{
@@ -191,7 +198,7 @@ public static class Scenes
 		ChapterManager asset = ScriptableObject.CreateInstance<ChapterManager>();
 		asset.pingPongCharacterPositions = true;
 		asset.characterTypeIsAnima2D = chapter == 3;
-		asset.thumbsForClothesAndHair = chapter == 2;
+		asset.thumbsForClothesAndHair = chapter == 4;
 		asset.chapter_en = Resources.Load((chapter >= 10 ? "Chapter" : "Chapter0") + chapter + "_en") as TextAsset;
 		asset.characterThumbnails = Actors.Select(actor => new ChapterManager.CharacterThumbnails
 		{
@@ -211,6 +218,13 @@ public static class Scenes
 				hairBack = hair == "Bun" ? null : Art(actor + "_" + hair + "_HairBack"),
 				hairFront = Art(actor + "_" + hair + "_HairFront"),
 				thumbnail = Art(actor + "_" + hair + "_Thumb")
+			}).ToArray(),
+			clothesAnima2D = new[] { "Default", "Dress" }.Select(outfit => new ChapterManager.ClothesAnima2D
+			{
+				outfitName = outfit,
+				outfit = Mesh(actor + "_" + outfit + "_Mesh"),
+				sleeve_Left = Mesh(actor + "_" + outfit + "_SleeveLeft_Mesh"),
+				sleeve_Right = Mesh(actor + "_" + outfit + "_SleeveRight_Mesh")
 			}).ToArray()
 		}).ToArray();
 		return asset;
@@ -229,23 +243,25 @@ public static class Scenes
 			return go.transform;
 		Transform body = Node("Body", holder.transform).transform;
 		character.actorCanDressUp = true;
-		// The simple-2D rig; StoryManager dresses every listed actor in it at a chapter start.
+		// The simple-2D rig; StoryManager dresses every listed actor in it at a chapter start. Its parts
+		// are also set on the character, as in the inspector, so an actor not shown yet can be dressed.
 		Transform outfit = Node("CharacterOutfit", body).transform;
-		Img("OutfitBody", outfit);
-		Img("OutfitSleeveLeft", outfit);
-		Img("OutfitSleeveRight", outfit);
+		character.outfit_simple2D = Img("OutfitBody", outfit);
+		character.leftSleeve_simple2D = Img("OutfitSleeveLeft", outfit);
+		character.rightSleeve_simple2D = Img("OutfitSleeveRight", outfit);
 		Transform hair = Node("CharacterHair", body).transform;
-		Img("CharacterHairBack", hair);
-		Img("CharacterHairFront", hair);
+		character.hairBack_simple2D = Img("CharacterHairBack", hair);
+		character.hairFront_simple2D = Img("CharacterHairFront", hair);
 		if (asset.characterTypeIsAnima2D)
 		{
-			foreach (string part in new[] { "ClothesFront", "ClothesSleeveLeft", "ClothesSleeveRight" })
-				Node(part, body).AddComponent<SpriteMeshInstance>();
-			foreach (string holderName in new[] { "HairBackHolder", "HairFrontHolder" })
+			character.outfit = Node("ClothesFront", body).AddComponent<SpriteMeshInstance>();
+			character.leftSleeve = Node("ClothesSleeveLeft", body).AddComponent<SpriteMeshInstance>();
+			character.rightSleeve = Node("ClothesSleeveRight", body).AddComponent<SpriteMeshInstance>();
+			foreach (string layer in new[] { "HairBack", "HairFront" })
 			{
-				Transform styles = Node(holderName, body).transform;
+				Transform styles = Node(layer + "Holder", body).transform;
 				foreach (string style in new[] { "Default", "Bun" })
-					Node(style, styles, style == "Default");
+					Node(style, styles, style == "Default").AddComponent<SpriteMeshInstance>().spriteMesh = Mesh(actor + "_" + style + "_" + layer + "_Mesh");
 			}
 		}
 		Transform lips = Node("Lips", body).transform;

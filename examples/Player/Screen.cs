@@ -88,6 +88,7 @@ public static class Screen
 			lines.Add("[" + go.name + "]" + (label != null ? " " + label.GetComponent<Text>().text : "") + (state == null ? "" : " (" + state + ")"));
 		string text = go.GetComponent<TextMeshProUGUI>() != null && go.GetComponent<TextMeshProUGUI>().enabled ? go.GetComponent<TextMeshProUGUI>().text
 			: go.GetComponent<Text>() != null && go.GetComponent<Text>().enabled ? go.GetComponent<Text>().text : "";
+		text = text ?? "";
 		if (text.Length > 0 && !(go.name == "Label" && go.transform.parent.GetComponent<Button>() != null))
 			lines.Add(Label(go) + ": " + text);
 		string picture = go.GetComponent<Image>() != null && go.GetComponent<Image>().enabled && go.GetComponent<Image>().sprite != null ? go.GetComponent<Image>().sprite.name

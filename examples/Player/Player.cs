@@ -162,7 +162,7 @@ public static class Player
 				if (target == null)
 					Screen.Played.Add("nothing at " + arg);
 				else
-					target.SendMessage(parts[2], parts.Length > 3 ? parts[3] : null);
+					target.SendMessage(parts[2], parts.Length > 3 ? (parts[3] == "\"\"" ? string.Empty : parts[3]) : null);
 				break;
 			case "visible":
 			case "invisible":

@@ -85,6 +85,9 @@ public static class Scenes
 	{
 		GameObject popup = Node(name, popUps, false);
 		Anim(popup);
+		// The panel is saved off its anchors, as a scene file may leave it; Menu stretches it on Awake.
+		popup.GetComponent<RectTransform>().offsetMin = new Vector2(40, 80);
+		popup.GetComponent<RectTransform>().offsetMax = new Vector2(-40, -80);
 		body = Node("Body", Node("AnimationHolder", popup.transform).transform).transform;
 		return popup.AddComponent<Menu>();
 	}

@@ -55,6 +55,15 @@ public static class Screen
 		string state = animator == null ? null : animator.GetState(0);
 		if (state != null && (state.StartsWith("Hide") || state == "BGHide"))
 			return;
+		// A popup's Animator shows it only while its IsOpen parameter is set.
+		if (go.GetComponent<Menu>() != null && !go.GetComponent<Menu>().IsOpen)
+			return;
+		RectTransform rect = go.GetComponent<RectTransform>();
+		if (rect.offsetMin.x != 0 || rect.offsetMin.y != 0 || rect.offsetMax.x != 0 || rect.offsetMax.y != 0)
+			lines.Add(go.name + " off its anchors by " + rect.offsetMin + " " + rect.offsetMax);
+		// Depth is shown where it is not the canvas plane (z 0).
+		float z = go.transform.position.z;
+		string depth = z == 0 ? "" : " (z " + z.ToString(System.Globalization.CultureInfo.InvariantCulture) + ")";
 		StoryCharacter storyCharacter = go.GetComponent<StoryCharacter>();
 		if (storyCharacter != null)
 		{
@@ -89,7 +98,7 @@ public static class Screen
 		string text = go.GetComponent<TextMeshProUGUI>() != null && go.GetComponent<TextMeshProUGUI>().enabled ? go.GetComponent<TextMeshProUGUI>().text
 			: go.GetComponent<Text>() != null && go.GetComponent<Text>().enabled ? go.GetComponent<Text>().text : "";
 		if (text.Length > 0 && !(go.name == "Label" && go.transform.parent.GetComponent<Button>() != null))
-			lines.Add(Label(go) + ": " + text);
+			lines.Add(Label(go) + ": " + text + depth);
 		string picture = go.GetComponent<Image>() != null && go.GetComponent<Image>().enabled && go.GetComponent<Image>().sprite != null ? go.GetComponent<Image>().sprite.name
 			: go.GetComponent<SpriteMeshInstance>() != null && go.GetComponent<SpriteMeshInstance>().spriteMesh != null ? go.GetComponent<SpriteMeshInstance>().spriteMesh.name
 			: go.GetComponent<SpriteRenderer>() != null && go.GetComponent<SpriteRenderer>().sprite != null ? go.GetComponent<SpriteRenderer>().sprite.name : null;
@@ -98,7 +107,7 @@ public static class Screen
 			if (character != null)
 				character.Add(go.name + "=" + picture);
 			else
-				lines.Add(Label(go) + " <" + picture + ">");
+				lines.Add(Label(go) + " <" + picture + ">" + depth);
 		}
 		if (go.GetComponent<AudioSource>() != null && go.GetComponent<AudioSource>().isPlaying)
 			lines.Add("sound " + go.name + " (loop)");

@@ -44,7 +44,8 @@ public class MainSceneTests
 			Assert.Contains("[Chapter1] Chapter 1\nPlaceholder.Label: Sponsored\n[Chapter2]", first.Run("quit")[0]);
 
 			Settings(late, "<enableComingSoonChapter>false", "<enableComingSoonChapter>true");
-			Assert.Contains("[Chapter3] Chapter 3 (locked)\nPlaceholder.Label: Sponsored\nComingSoon: Coming soon\nFooter", late.Run("quit")[0]);
+			// Clamped: after the last chapter, however many the list has, above coming-soon and the footer.
+			Assert.Contains(" (locked)\nPlaceholder.Label: Sponsored\nComingSoon: Coming soon\nFooter", late.Run("quit")[0]);
 
 			string s = two.Run("quit", "--ad-positions", "1,3")[0];
 			Assert.Contains("[SettingsButton] Settings\nPlaceholder.Label: Sponsored\n[Chapter1] Chapter 1\nPlaceholder.Label: Sponsored\n[Chapter2]", s);

@@ -138,17 +138,19 @@ public class MainSceneTests
 		using (Play play = new Play())
 		{
 			const string show = "event FakeLoading ActivateFakeLoading true";
-			string[] s = play.Run("pause|event FakeLoading SetShowFakeLoading 0.5|pause|" + show + "|event FakeLoading SetShowFakeLoading 0.5|" + show + "|event FakeLoading SetShowFakeLoading \"\"|" + show + "|chapter 1");
-			Assert.True(Seconds(s[1]) - Seconds(s[0]) < 0.1);
-			Assert.True(Seconds(s[3]) - Seconds(s[2]) > 0.99 && Seconds(s[3]) - Seconds(s[2]) < 1.1);
-			Assert.Contains("Spinner: Loading... (z -9)", s[4]);
-			Assert.DoesNotContain("Spinner", s[5]);
-			Assert.InRange(Seconds(s[5]) - Seconds(s[4]), 0.49, 0.6);
-			Assert.Contains("Spinner", s[6]);
-			Assert.DoesNotContain("Spinner", s[7]);
-			Assert.True(Seconds(s[7]) - Seconds(s[6]) < 0.1);
-			Assert.StartsWith("Chapter", s[9]);
-			Assert.Contains("Spinner: Loading... (z -9)", s[9]);
+			string[] s = play.Run("pause|event FakeLoading SetShowFakeLoading 0.5|pause|resume|" + show + "|event FakeLoading SetShowFakeLoading 0.5|" + show + "|event FakeLoading SetShowFakeLoading \"\"|" + show + "|chapter 1");
+			Assert.DoesNotContain("Spinner", s[1]);
+			Assert.Contains("Spinner: Loading... (z -9)", s[3]);
+			Assert.DoesNotContain("Spinner", s[4]);
+			Assert.InRange(Seconds(s[4]) - Seconds(s[3]), 0.99, 1.1);
+			Assert.Contains("Spinner", s[5]);
+			Assert.DoesNotContain("Spinner", s[6]);
+			Assert.InRange(Seconds(s[6]) - Seconds(s[5]), 0.49, 0.6);
+			Assert.Contains("Spinner", s[7]);
+			Assert.DoesNotContain("Spinner", s[8]);
+			Assert.True(Seconds(s[8]) - Seconds(s[7]) < 0.1);
+			Assert.StartsWith("Chapter", s[10]);
+			Assert.Contains("Spinner: Loading... (z -9)", s[10]);
 			string[] log = Log(play).Split('\n').Where(l => l.StartsWith("AdsManager")).ToArray();
 			Assert.Equal(new[] { "AdsManager: loading shown", "AdsManager: loading hidden", "AdsManager: loading hidden", "AdsManager: loading hidden" }, log);
 		}

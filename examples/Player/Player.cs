@@ -176,6 +176,9 @@ public static class Player
 			case "pause":
 			case "resume":
 				EngineLoop.Broadcast("OnApplicationPause", command == "pause");
+				// A paused app runs no frames until it resumes.
+				if (command == "pause")
+					return true;
 				break;
 			case "wait":
 				Run(float.Parse(arg, CultureInfo.InvariantCulture));

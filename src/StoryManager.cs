@@ -1949,9 +1949,9 @@ public class StoryManager : MonoBehaviour
                         {
                             Debug.Log("PLAY SOUND DODAT SAD");
                             parameterStack.Add(temporaryActionValue);
-                            // The anonymous methods capture the shared variable
-                            // temporaryActionValue, not its value at this point.
-                            actionStack.Add(delegate { SoundManagerChapters.Instance.PlaySound(temporaryActionValue); });
+                            // The anonymous methods use the value queued for them, which
+                            // CheckAndExecuteAction hands them from parameterStack.
+                            actionStack.Add(delegate (string a) { SoundManagerChapters.Instance.PlaySound(a); });
                         }
                         else
                         {
@@ -1962,7 +1962,7 @@ public class StoryManager : MonoBehaviour
                         if (stackOfPriorities.Count > 0 && stackOfPriorities[stackOfPriorities.Count - 1] < (int)ActionPriorities.NotPriority)
                         {
                             parameterStack.Add(temporaryActionValue);
-                            actionStack.Add(delegate { SoundManagerChapters.Instance.PlaySoundLoop(temporaryActionValue); });
+                            actionStack.Add(delegate (string a) { SoundManagerChapters.Instance.PlaySoundLoop(a); });
                         }
                         else
                         {
@@ -1973,7 +1973,7 @@ public class StoryManager : MonoBehaviour
                         if (stackOfPriorities.Count > 0 && stackOfPriorities[stackOfPriorities.Count - 1] < (int)ActionPriorities.NotPriority)
                         {
                             parameterStack.Add(temporaryActionValue);
-                            actionStack.Add(delegate { SoundManagerChapters.Instance.StopSound(temporaryActionValue); });
+                            actionStack.Add(delegate (string a) { SoundManagerChapters.Instance.StopSound(a); });
                         }
                         else
                         {
@@ -1990,7 +1990,7 @@ public class StoryManager : MonoBehaviour
                         if (stackOfPriorities.Count > 0 && stackOfPriorities[stackOfPriorities.Count - 1] < (int)ActionPriorities.NotPriority)
                         {
                             parameterStack.Add(temporaryActionValue);
-                            actionStack.Add(delegate { ChapterParticles.Instance.PlayParticle(temporaryActionValue, "ParticlesFront"); });
+                            actionStack.Add(delegate (string a) { ChapterParticles.Instance.PlayParticle(a, "ParticlesFront"); });
                         }
                         else
                         {
@@ -2001,7 +2001,7 @@ public class StoryManager : MonoBehaviour
                         if (stackOfPriorities.Count > 0 && stackOfPriorities[stackOfPriorities.Count - 1] < (int)ActionPriorities.NotPriority)
                         {
                             parameterStack.Add(temporaryActionValue);
-                            actionStack.Add(delegate { ChapterParticles.Instance.PlayParticle(temporaryActionValue, "ParticlesBack"); });
+                            actionStack.Add(delegate (string a) { ChapterParticles.Instance.PlayParticle(a, "ParticlesBack"); });
                         }
                         else
                         {
@@ -2012,7 +2012,7 @@ public class StoryManager : MonoBehaviour
                         if (stackOfPriorities.Count > 0 && stackOfPriorities[stackOfPriorities.Count - 1] < (int)ActionPriorities.NotPriority)
                         {
                             parameterStack.Add(temporaryActionValue);
-                            actionStack.Add(delegate { ChapterParticles.Instance.PlayParticle(temporaryActionValue, "ParticlesFront", true); });
+                            actionStack.Add(delegate (string a) { ChapterParticles.Instance.PlayParticle(a, "ParticlesFront", true); });
                         }
                         else
                         {
@@ -2023,7 +2023,7 @@ public class StoryManager : MonoBehaviour
                         if (stackOfPriorities.Count > 0 && stackOfPriorities[stackOfPriorities.Count - 1] < (int)ActionPriorities.NotPriority)
                         {
                             parameterStack.Add(temporaryActionValue);
-                            actionStack.Add(delegate { ChapterParticles.Instance.PlayParticle(temporaryActionValue, "ParticlesBack", true); });
+                            actionStack.Add(delegate (string a) { ChapterParticles.Instance.PlayParticle(a, "ParticlesBack", true); });
                         }
                         else
                         {
@@ -2034,7 +2034,7 @@ public class StoryManager : MonoBehaviour
                         if (stackOfPriorities.Count > 0 && stackOfPriorities[stackOfPriorities.Count - 1] < (int)ActionPriorities.NotPriority)
                         {
                             parameterStack.Add(temporaryActionValue);
-                            actionStack.Add(delegate { ChapterParticles.Instance.StopParticle(temporaryActionValue); });
+                            actionStack.Add(delegate (string a) { ChapterParticles.Instance.StopParticle(a); });
                         }
                         else
                         {
@@ -2045,7 +2045,7 @@ public class StoryManager : MonoBehaviour
                         if (stackOfPriorities.Count > 0 && stackOfPriorities[stackOfPriorities.Count - 1] < (int)ActionPriorities.NotPriority)
                         {
                             parameterStack.Add(temporaryActionValue);
-                            actionStack.Add(delegate { ChapterParticles.Instance.StopParticle(temporaryActionValue, true); });
+                            actionStack.Add(delegate (string a) { ChapterParticles.Instance.StopParticle(a, true); });
                         }
                         else
                         {
@@ -2136,7 +2136,7 @@ public class StoryManager : MonoBehaviour
                         {
                             parameterStack.Add(temporaryActionValue);
                             actionStack.Add((String a) => { 
-                                string[] dataFromMomentPlayAnimation2 = temporaryActionValue.Split('_');
+                                string[] dataFromMomentPlayAnimation2 = a.Split('_');
                                 if (dataFromMomentPlayAnimation2.Length == 2)
                                 {
                                     MomentsHandler.Instance.AnimatedMomentPlayAnimation(dataFromMomentPlayAnimation2[0], dataFromMomentPlayAnimation2[1]);

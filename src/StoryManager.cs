@@ -1123,7 +1123,9 @@ public class StoryManager : MonoBehaviour
         // their phone object.
         if (activeCharacter == null || (momentActive && !smsActive && phoneCallActive == 0)) //Nista od ovoga se nece desiti ako se zove SMS ili PhoneCall - treba da sacuvam aktivni karakter, nema potrebe da ga mrdam sa glavne scene
         {
-            activeCharacter = allCharactersHolder.Find("Character_Narator");
+            // Kept when the narrator already speaks the moment's previous line, as it is then not
+            // in allCharactersHolder.
+            activeCharacter = allCharactersHolder.Find("Character_Narator") ?? activeCharacter;
         }
         // The narrator and any SMS always sit in the middle.
         if (activeCharacter.GetComponent<StoryCharacter>().name.Contains("Narator") || smsActive)
@@ -1893,7 +1895,6 @@ public class StoryManager : MonoBehaviour
                                 {
                                     animationForActionIsActive = true;
                                     transform.parent.GetComponent<MenuManager>().ShowPopUpMenu("PopUpEnterCharacterName");
-                                    stackOfPriorities.Add((int)ActionPriorities.ChangePlayerName);
                                 }
                             });
                             stackOfPriorities.Add((int)ActionPriorities.ChangePlayerName);
@@ -3533,10 +3534,12 @@ public class StoryManager : MonoBehaviour
                         Debug.Log("parameter stack: " + parameterStack[0]);
                         ActionDelegate tempMethod = actionStack[0];
                         actionStack.RemoveAt(0);
-                        // Run before its parameter is removed. A queued action that itself adds to
-                        // the queue appends behind the remaining entries.
-                        tempMethod(parameterStack[0]);
+                        string tempParameter = parameterStack[0];
                         parameterStack.RemoveAt(0);
+                        // Both leave the queue before it runs, so an action that releases the rest
+                        // itself (ChangeBg to the shown background) runs them with their values. A
+                        // queued action that itself adds to the queue appends behind them.
+                        tempMethod(tempParameter);
                         executedCount++;
                     }
                 }

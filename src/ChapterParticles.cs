@@ -28,19 +28,22 @@ public class ChapterParticles : MonoBehaviour {
 		effect.Play();
 	}
 
+	// The actions name no holder, so the effect stops in whichever holder has it.
 	public void StopParticle(string particleName, bool loop = false)
 	{
-		Transform particle = transform.Find("ParticlesFront/" + particleName);
-		if(particle == null)
-			particle = transform.Find("ParticlesBack/" + particleName);
-		if(particle == null)
+		bool found = false;
+		foreach(string holderName in new[] { "ParticlesFront", "ParticlesBack" })
 		{
-			Debug.Log("No particle named " + particleName);
-			return;
+			Transform particle = transform.Find(holderName + "/" + particleName);
+			if(particle == null)
+				continue;
+			found = true;
+			ParticleSystem effect = particle.GetComponent<ParticleSystem>();
+			if(loop)
+				effect.loop = false;
+			effect.Stop();
 		}
-		ParticleSystem effect = particle.GetComponent<ParticleSystem>();
-		if(loop)
-			effect.loop = false;
-		effect.Stop();
+		if(!found)
+			Debug.Log("No particle named " + particleName);
 	}
 }

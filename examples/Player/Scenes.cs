@@ -272,7 +272,10 @@ public static class Scenes
 		Tmp("Name", thumbAndName);
 		Transform mask = Node("ThumbMask", thumbAndName).transform;
 		Img("CharacterThumb", mask);
-		Img("CharacterThumbHidden", mask).enabled = false;
+		// The unknown contact's picture, shown by HiddenSms over the caller's thumbnail.
+		Image hidden = Img("CharacterThumbHidden", mask);
+		hidden.sprite = Art("HiddenThumb");
+		hidden.enabled = false;
 		return phone;
 	}
 
@@ -324,7 +327,8 @@ public static class Scenes
 		story.leftCharacterHolder = Node("LeftCharacterHolder", Anim(Node("LeftPanel", stage)).transform);
 		story.rightCharacterHolder = Node("RightCharacterHolder", Anim(Node("RightPanel", stage)).transform);
 		story.middleCharacterHolder = Node("MiddleCharacterHolder", Anim(Node("MiddlePanel", stage)).transform);
-		story.allCharactersHolder = Node("AllCharacters", stage, false).transform;
+		// Active: each character in it is hidden by itself, and a selfie shows its character here.
+		story.allCharactersHolder = Node("AllCharacters", stage).transform;
 		foreach (string actor in Actors)
 			Character(story.allCharactersHolder, actor, false, asset);
 		Character(story.allCharactersHolder, "Narator", true, asset);
@@ -412,5 +416,7 @@ public static class Scenes
 		selfieHandler.selfieFrame = Node("SelfieFrame", selfie.transform, false);
 		selfieHandler.shutterButton = Btn("ShutterButton", selfieHandler.selfieFrame.transform, null, "Take selfie");
 		background.transitionAnimator = Anim(Node("Transition", canvas.transform));
+		// The art of Me's glasses, which GlassesOff and GlassesOn hide and show.
+		story.allCharactersHolder.Find("Character_Me/AnimationHolder/Body/Glasses").GetComponent<Image>().sprite = Art("Me_Glasses");
 	}
 }

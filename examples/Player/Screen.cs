@@ -20,6 +20,7 @@ public static class Screen
 		EngineLoop.SoundPlayed += s => Played.Add("played sound " + s.name);
 		EngineLoop.ParticlePlayed += p => Played.Add("played particles " + p.transform.parent.name + "/" + p.name);
 		EngineLoop.UrlOpened += u => Played.Add("opened " + u);
+		EngineLoop.StatePlayed += (a, state, layer) => { if (state == "ShakeScreen") Played.Add("shook the screen"); };
 	}
 
 	static string Label(GameObject go)
@@ -53,7 +54,8 @@ public static class Screen
 			return;
 		Animator animator = go.GetComponent<Animator>();
 		string state = animator == null ? null : animator.GetState(0);
-		if (state != null && (state.StartsWith("Hide") || state == "BGHide"))
+		// An empty line shows only the tap button of its bubble.
+		if (state != null && (state.StartsWith("Hide") || state == "BGHide" || state == "ShowOnlyTapButton"))
 			return;
 		StoryCharacter storyCharacter = go.GetComponent<StoryCharacter>();
 		if (storyCharacter != null)

@@ -1123,7 +1123,9 @@ public class StoryManager : MonoBehaviour
         // their phone object.
         if (activeCharacter == null || (momentActive && !smsActive && phoneCallActive == 0)) //Nista od ovoga se nece desiti ako se zove SMS ili PhoneCall - treba da sacuvam aktivni karakter, nema potrebe da ga mrdam sa glavne scene
         {
-            activeCharacter = allCharactersHolder.Find("Character_Narator");
+            // Kept when the narrator already speaks the moment's previous line, as it is then not
+            // in allCharactersHolder.
+            activeCharacter = allCharactersHolder.Find("Character_Narator") ?? activeCharacter;
         }
         // The narrator and any SMS always sit in the middle.
         if (activeCharacter.GetComponent<StoryCharacter>().name.Contains("Narator") || smsActive)
@@ -1893,7 +1895,6 @@ public class StoryManager : MonoBehaviour
                                 {
                                     animationForActionIsActive = true;
                                     transform.parent.GetComponent<MenuManager>().ShowPopUpMenu("PopUpEnterCharacterName");
-                                    stackOfPriorities.Add((int)ActionPriorities.ChangePlayerName);
                                 }
                             });
                             stackOfPriorities.Add((int)ActionPriorities.ChangePlayerName);
@@ -1949,9 +1950,9 @@ public class StoryManager : MonoBehaviour
                         {
                             Debug.Log("PLAY SOUND DODAT SAD");
                             parameterStack.Add(temporaryActionValue);
-                            // The anonymous methods capture the shared variable
-                            // temporaryActionValue, not its value at this point.
-                            actionStack.Add(delegate { SoundManagerChapters.Instance.PlaySound(temporaryActionValue); });
+                            // The anonymous methods use the value queued for them, which
+                            // CheckAndExecuteAction hands them from parameterStack.
+                            actionStack.Add(delegate (string a) { SoundManagerChapters.Instance.PlaySound(a); });
                         }
                         else
                         {
@@ -1962,7 +1963,7 @@ public class StoryManager : MonoBehaviour
                         if (stackOfPriorities.Count > 0 && stackOfPriorities[stackOfPriorities.Count - 1] < (int)ActionPriorities.NotPriority)
                         {
                             parameterStack.Add(temporaryActionValue);
-                            actionStack.Add(delegate { SoundManagerChapters.Instance.PlaySoundLoop(temporaryActionValue); });
+                            actionStack.Add(delegate (string a) { SoundManagerChapters.Instance.PlaySoundLoop(a); });
                         }
                         else
                         {
@@ -1973,7 +1974,7 @@ public class StoryManager : MonoBehaviour
                         if (stackOfPriorities.Count > 0 && stackOfPriorities[stackOfPriorities.Count - 1] < (int)ActionPriorities.NotPriority)
                         {
                             parameterStack.Add(temporaryActionValue);
-                            actionStack.Add(delegate { SoundManagerChapters.Instance.StopSound(temporaryActionValue); });
+                            actionStack.Add(delegate (string a) { SoundManagerChapters.Instance.StopSound(a); });
                         }
                         else
                         {
@@ -1990,7 +1991,7 @@ public class StoryManager : MonoBehaviour
                         if (stackOfPriorities.Count > 0 && stackOfPriorities[stackOfPriorities.Count - 1] < (int)ActionPriorities.NotPriority)
                         {
                             parameterStack.Add(temporaryActionValue);
-                            actionStack.Add(delegate { ChapterParticles.Instance.PlayParticle(temporaryActionValue, "ParticlesFront"); });
+                            actionStack.Add(delegate (string a) { ChapterParticles.Instance.PlayParticle(a, "ParticlesFront"); });
                         }
                         else
                         {
@@ -2001,7 +2002,7 @@ public class StoryManager : MonoBehaviour
                         if (stackOfPriorities.Count > 0 && stackOfPriorities[stackOfPriorities.Count - 1] < (int)ActionPriorities.NotPriority)
                         {
                             parameterStack.Add(temporaryActionValue);
-                            actionStack.Add(delegate { ChapterParticles.Instance.PlayParticle(temporaryActionValue, "ParticlesBack"); });
+                            actionStack.Add(delegate (string a) { ChapterParticles.Instance.PlayParticle(a, "ParticlesBack"); });
                         }
                         else
                         {
@@ -2012,7 +2013,7 @@ public class StoryManager : MonoBehaviour
                         if (stackOfPriorities.Count > 0 && stackOfPriorities[stackOfPriorities.Count - 1] < (int)ActionPriorities.NotPriority)
                         {
                             parameterStack.Add(temporaryActionValue);
-                            actionStack.Add(delegate { ChapterParticles.Instance.PlayParticle(temporaryActionValue, "ParticlesFront", true); });
+                            actionStack.Add(delegate (string a) { ChapterParticles.Instance.PlayParticle(a, "ParticlesFront", true); });
                         }
                         else
                         {
@@ -2023,7 +2024,7 @@ public class StoryManager : MonoBehaviour
                         if (stackOfPriorities.Count > 0 && stackOfPriorities[stackOfPriorities.Count - 1] < (int)ActionPriorities.NotPriority)
                         {
                             parameterStack.Add(temporaryActionValue);
-                            actionStack.Add(delegate { ChapterParticles.Instance.PlayParticle(temporaryActionValue, "ParticlesBack", true); });
+                            actionStack.Add(delegate (string a) { ChapterParticles.Instance.PlayParticle(a, "ParticlesBack", true); });
                         }
                         else
                         {
@@ -2034,7 +2035,7 @@ public class StoryManager : MonoBehaviour
                         if (stackOfPriorities.Count > 0 && stackOfPriorities[stackOfPriorities.Count - 1] < (int)ActionPriorities.NotPriority)
                         {
                             parameterStack.Add(temporaryActionValue);
-                            actionStack.Add(delegate { ChapterParticles.Instance.StopParticle(temporaryActionValue); });
+                            actionStack.Add(delegate (string a) { ChapterParticles.Instance.StopParticle(a); });
                         }
                         else
                         {
@@ -2045,7 +2046,7 @@ public class StoryManager : MonoBehaviour
                         if (stackOfPriorities.Count > 0 && stackOfPriorities[stackOfPriorities.Count - 1] < (int)ActionPriorities.NotPriority)
                         {
                             parameterStack.Add(temporaryActionValue);
-                            actionStack.Add(delegate { ChapterParticles.Instance.StopParticle(temporaryActionValue, true); });
+                            actionStack.Add(delegate (string a) { ChapterParticles.Instance.StopParticle(a, true); });
                         }
                         else
                         {
@@ -2136,7 +2137,7 @@ public class StoryManager : MonoBehaviour
                         {
                             parameterStack.Add(temporaryActionValue);
                             actionStack.Add((String a) => { 
-                                string[] dataFromMomentPlayAnimation2 = temporaryActionValue.Split('_');
+                                string[] dataFromMomentPlayAnimation2 = a.Split('_');
                                 if (dataFromMomentPlayAnimation2.Length == 2)
                                 {
                                     MomentsHandler.Instance.AnimatedMomentPlayAnimation(dataFromMomentPlayAnimation2[0], dataFromMomentPlayAnimation2[1]);
@@ -3533,10 +3534,12 @@ public class StoryManager : MonoBehaviour
                         Debug.Log("parameter stack: " + parameterStack[0]);
                         ActionDelegate tempMethod = actionStack[0];
                         actionStack.RemoveAt(0);
-                        // Run before its parameter is removed. A queued action that itself adds to
-                        // the queue appends behind the remaining entries.
-                        tempMethod(parameterStack[0]);
+                        string tempParameter = parameterStack[0];
                         parameterStack.RemoveAt(0);
+                        // Both leave the queue before it runs, so an action that releases the rest
+                        // itself (ChangeBg to the shown background) runs them with their values. A
+                        // queued action that itself adds to the queue appends behind them.
+                        tempMethod(tempParameter);
                         executedCount++;
                     }
                 }

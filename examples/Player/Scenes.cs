@@ -279,7 +279,11 @@ public static class Scenes
 		character.lipsForHappyEmotions = new[] { Art(actor + "_LipsHappy0"), Art(actor + "_LipsHappy1") };
 		character.lipsForSadEmotions = new[] { Art(actor + "_LipsSad0"), Art(actor + "_LipsSad1") };
 		if (actor == "Me")
+		{
+			// The art of Me's glasses, which GlassesOff and GlassesOn hide and show.
 			character.glasses = Img("Glasses", body);
+			character.glasses.sprite = Art("Me_Glasses");
+		}
 		return go.transform;
 	}
 
@@ -435,7 +439,5 @@ public static class Scenes
 		selfieHandler.selfieFrame = Node("SelfieFrame", selfie.transform, false);
 		selfieHandler.shutterButton = Btn("ShutterButton", selfieHandler.selfieFrame.transform, null, "Take selfie");
 		background.transitionAnimator = Anim(Node("Transition", canvas.transform));
-		// The art of Me's glasses, which GlassesOff and GlassesOn hide and show.
-		story.allCharactersHolder.Find("Character_Me/AnimationHolder/Body/Glasses").GetComponent<Image>().sprite = Art("Me_Glasses");
 	}
 }

@@ -833,22 +833,26 @@ namespace UnityEngine
 				return;
 			if (obj is GameObject go)
 			{
+				List<GameObject> tree = Subtree(go).ToList();
 				if (go.activeInHierarchy)
-					foreach (GameObject g in Subtree(go).ToList())
+					foreach (GameObject g in tree)
 						foreach (MonoBehaviour m in g.components.OfType<MonoBehaviour>().ToList())
 							if (m.enabled && m.awoken && g.activeInHierarchy)
 								Send(m, "OnDisable");
-				foreach (GameObject g in Subtree(go).ToList())
+				foreach (GameObject g in tree)
+				{
 					foreach (Component c in g.components.ToList())
 					{
-						if (c is MonoBehaviour m && m.awoken)
-							Send(m, "OnDestroy");
+						if (c is MonoBehaviour m)
+						{
+							if (m.awoken)
+								Send(m, "OnDestroy");
+							m.routines.Clear();
+						}
 						c.destroyed = true;
-						if (c is MonoBehaviour mb)
-							mb.routines.Clear();
 					}
-				foreach (GameObject g in Subtree(go).ToList())
 					g.destroyed = true;
+				}
 				if (go.transform.parentTransform != null)
 					go.transform.parentTransform.children.Remove(go.transform);
 				roots.Remove(go);

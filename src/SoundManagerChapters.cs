@@ -29,20 +29,20 @@ public class SoundManagerChapters : MonoBehaviour {
 
 	public void PlaySound(string soundName)
 	{
-		AudioSource sound = FindSound(soundName);
-		if(sound != null)
-		{
-			sound.loop = false;
-			sound.Play();
-		}
+		Play(soundName, false);
 	}
 
 	public void PlaySoundLoop(string soundName)
 	{
+		Play(soundName, true);
+	}
+
+	private void Play(string soundName, bool loop)
+	{
 		AudioSource sound = FindSound(soundName);
 		if(sound != null)
 		{
-			sound.loop = true;
+			sound.loop = loop;
 			sound.Play();
 		}
 	}

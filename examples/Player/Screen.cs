@@ -97,14 +97,18 @@ public static class Screen
 		Transform label = go.transform.Find("Label");
 		if (button != null && go.name != "TapArea" && button.interactable)
 			lines.Add("[" + go.name + "]" + (label != null ? " " + label.GetComponent<Text>().text : "") + (state == null ? "" : " (" + state + ")"));
-		string text = go.GetComponent<TextMeshProUGUI>() != null && go.GetComponent<TextMeshProUGUI>().enabled ? go.GetComponent<TextMeshProUGUI>().text
-			: go.GetComponent<Text>() != null && go.GetComponent<Text>().enabled ? go.GetComponent<Text>().text : "";
+		TextMeshProUGUI tmp = go.GetComponent<TextMeshProUGUI>();
+		Text plain = go.GetComponent<Text>();
+		string text = tmp != null && tmp.enabled ? tmp.text : plain != null && plain.enabled ? plain.text : "";
 		text = text ?? "";
 		if (text.Length > 0 && !(go.name == "Label" && go.transform.parent.GetComponent<Button>() != null))
 			lines.Add(Label(go) + ": " + text + depth);
-		string picture = go.GetComponent<Image>() != null && go.GetComponent<Image>().enabled && go.GetComponent<Image>().sprite != null ? go.GetComponent<Image>().sprite.name
-			: go.GetComponent<SpriteMeshInstance>() != null && go.GetComponent<SpriteMeshInstance>().spriteMesh != null ? go.GetComponent<SpriteMeshInstance>().spriteMesh.name
-			: go.GetComponent<SpriteRenderer>() != null && go.GetComponent<SpriteRenderer>().sprite != null ? go.GetComponent<SpriteRenderer>().sprite.name : null;
+		Image image = go.GetComponent<Image>();
+		SpriteMeshInstance mesh = go.GetComponent<SpriteMeshInstance>();
+		SpriteRenderer spriteRenderer = go.GetComponent<SpriteRenderer>();
+		string picture = image != null && image.enabled && image.sprite != null ? image.sprite.name
+			: mesh != null && mesh.spriteMesh != null ? mesh.spriteMesh.name
+			: spriteRenderer != null && spriteRenderer.sprite != null ? spriteRenderer.sprite.name : null;
 		if (picture != null)
 		{
 			if (character != null)

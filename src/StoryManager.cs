@@ -507,6 +507,8 @@ public class StoryManager : MonoBehaviour
         if (PlayerPrefs.HasKey("ClearedConditions"))
         {
             string[] ctemp = PlayerPrefs.GetString("ClearedConditions").Split('#');
+            // Kept listed, so the next set or clear saves them again.
+            listOfClearedConditions = new List<string>(ctemp);
             for (int i = 0; i < ctemp.Length; i++)
             {
                 if (listOfConditionsGlobal.Contains(ctemp[i]))
@@ -911,12 +913,12 @@ public class StoryManager : MonoBehaviour
             XmlNode questionNode = temporaryStoryItem.ChildNodes.Item(0); //Each choice begins with question
             if (questionNode.Attributes["action"] != null)
             {
-                // Unlike story lines, question text is not decoded for &lt; and &gt;.
-                tempQuestion = new Line(questionNode.Attributes["actor"].Value, questionNode.Attributes["emotion"].Value, questionNode.InnerXml, questionNode.Attributes["action"].Value);
+                // Decoded for &lt; and &gt; as story lines are.
+                tempQuestion = new Line(questionNode.Attributes["actor"].Value, questionNode.Attributes["emotion"].Value, questionNode.InnerXml.Replace("&lt;", "<").Replace("&gt;", ">"), questionNode.Attributes["action"].Value);
             }
             else
             {
-                tempQuestion = new Line(questionNode.Attributes["actor"].Value, questionNode.Attributes["emotion"].Value, questionNode.InnerXml);
+                tempQuestion = new Line(questionNode.Attributes["actor"].Value, questionNode.Attributes["emotion"].Value, questionNode.InnerXml.Replace("&lt;", "<").Replace("&gt;", ">"));
             }
 
             if (temporaryAnswers == null)
@@ -950,7 +952,8 @@ public class StoryManager : MonoBehaviour
             temporaryLineForVariousPurposes = tempQuestion;
             ShowNextLine(tempQuestion);
         }
-        // Runs after every item type except skipped ones, which return early.
+        // Runs after every item type except skipped ones, which return early; SkipStoryItem drops
+        // the restored line index for them.
         SavePrefsStoryItem();
         if (firstLoad)
         {
@@ -2471,6 +2474,8 @@ public class StoryManager : MonoBehaviour
     /// </summary>
     public void SkipStoryItem() //for conditions - if player doesn't have certain condition - but cannot use in NextStoryItem, as it can't know about noncondition child nodes
     {
+        // The item after starts at its first line, also when a resumed chapter's item is skipped.
+        currentStoryLineIndex = 0;
         if (currentStoryItemIndex < currentStoryItemNodeList[currentStoryItemNodeList.Count - 1].ParentNode.SelectNodes("storyItem").Count - 1)
         {
             currentStoryItemIndexList[currentStoryItemIndexList.Count - 1]++;
@@ -2765,6 +2770,11 @@ public class StoryManager : MonoBehaviour
         {
             activeCharacter.gameObject.SetActive(false);
             Debug.Log("ACTIVE CHARACTER: " + activeCharacter);
+            // The actions queued behind the selfie run now. The last entry shows the selfie line,
+            // which counts as shown, so it is dropped.
+            actionStack.RemoveAt(actionStack.Count - 1);
+            parameterStack.RemoveAt(parameterStack.Count - 1);
+            CheckAndExecuteAction();
             ShowFullText();
         }
     }
@@ -2850,18 +2860,21 @@ public class StoryManager : MonoBehaviour
         GlobalVariables.lastCompletedChapter = GlobalVariables.currentChapterSelected;
         PlayerPrefs.SetInt("LastCompletedChapter", GlobalVariables.lastCompletedChapter);
         Debug.Log("THE END...of chapter");
-        // The next chapter is taken from lastUnlockedChapter, not from the chapter just played.
-        int nextChapter = GlobalVariables.lastUnlockedChapter + 1;
-        if (TimerTickChapters.Instance.totalTimesInSeconds.ContainsKey(nextChapter) && TimerTickChapters.Instance.totalTimesInSeconds[nextChapter] > 0)
+        // The chapter after the one just played, when it is not unlocked yet; a replay unlocks nothing.
+        int nextChapter = GlobalVariables.currentChapterSelected + 1;
+        if (nextChapter > GlobalVariables.lastUnlockedChapter)
         {
-            TimerTickChapters.Instance.AddTime(TimerTickChapters.Instance.totalTimesInSeconds[nextChapter], nextChapter, null);
-        }
-        else
-        {
-            GlobalVariables.lastUnlockedChapter++;
-            PlayerPrefs.SetInt("LastUnlockedChapter", GlobalVariables.lastUnlockedChapter);
-            MainScene.animateChapterUnlock = true;
-            PlayerPrefs.SetInt("MustAnimateChapterUnlock", 1);
+            if (TimerTickChapters.Instance.totalTimesInSeconds.ContainsKey(nextChapter) && TimerTickChapters.Instance.totalTimesInSeconds[nextChapter] > 0)
+            {
+                TimerTickChapters.Instance.AddTime(TimerTickChapters.Instance.totalTimesInSeconds[nextChapter], nextChapter, null);
+            }
+            else
+            {
+                GlobalVariables.lastUnlockedChapter++;
+                PlayerPrefs.SetInt("LastUnlockedChapter", GlobalVariables.lastUnlockedChapter);
+                MainScene.animateChapterUnlock = true;
+                PlayerPrefs.SetInt("MustAnimateChapterUnlock", 1);
+            }
         }
 
         PlayerPrefs.DeleteKey("CurrentStoryItemIndex");
@@ -3187,6 +3200,7 @@ public class StoryManager : MonoBehaviour
         }
         if (activeCharacter != null)
         {
+            activeCharacter.gameObject.SetActive(false);
             activeCharacter.parent = allCharactersHolder;
         }
         lastMessageType_left = lastMessageType_right = -1;

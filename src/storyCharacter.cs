@@ -44,6 +44,7 @@ public class StoryCharacter : MonoBehaviour {
 
 
 	private bool dressupObjectsInitialized = false;
+	private bool dressupAnima2DObjectsInitialized = false;
 
 	// Use this for initialization
 	void Awake () {
@@ -62,34 +63,12 @@ public class StoryCharacter : MonoBehaviour {
 		// RESTORE CHARACTER DRESSING
 		if (actorCanDressUp) {
 			if (GlobalVariables.characterTypeIsAnima2D) {
-				clothesHolder = transform.GetChild (0).GetChild (0);
-
-				outfit = clothesHolder.Find ("ClothesFront").GetComponent<SpriteMeshInstance> ();
-				leftSleeve = clothesHolder.Find ("ClothesSleeveLeft").GetComponent<SpriteMeshInstance> ();
-				rightSleeve = clothesHolder.Find ("ClothesSleeveRight").GetComponent<SpriteMeshInstance> ();
+				InitializeDressupAnima2D ();
 
 				if (PlayerPrefs.HasKey ("ClothesChanged_" + this.name)) {
 					SetupOutfitForCharacter (PlayerPrefs.GetString ("ClothesChanged_" + this.name));
 				}
 
-				Transform hairBackHolder = clothesHolder.Find ("HairBackHolder");
-				// If several children are active, the last active one wins; if none is active,
-				// activeHairBack stays null.
-				for (int i = 0; i < hairBackHolder.childCount; i++) {
-					if (hairBackHolder.GetChild (i).gameObject.activeSelf) {
-						activeHairBack = hairBackHolder.GetChild (i).gameObject;
-					}
-				}
-
-				Transform hairFrontHolder = clothesHolder.Find ("HairFrontHolder");
-				for (int i = 0; i < hairFrontHolder.childCount; i++) {
-					if (hairFrontHolder.GetChild (i).gameObject.activeSelf) {
-						activeHairFront = hairFrontHolder.GetChild (i).gameObject;
-					}
-				}			
-
-				// Must run after both hair search loops, because SetupHairForCharacter deactivates
-				// activeHairBack and activeHairFront first.
 				if (PlayerPrefs.HasKey ("HairChanged_" + this.name)) {
 					SetupHairForCharacter (PlayerPrefs.GetString ("HairChanged_" + this.name));
 				}
@@ -112,6 +91,35 @@ public class StoryCharacter : MonoBehaviour {
 					ToggleGlasses (false);
 				} else {
 					ToggleGlasses (true);
+				}
+			}
+		}
+	}
+
+	void InitializeDressupAnima2D ()
+	{
+		if (!dressupAnima2DObjectsInitialized) {
+			dressupAnima2DObjectsInitialized = true;
+
+			clothesHolder = transform.GetChild (0).GetChild (0);
+
+			outfit = clothesHolder.Find ("ClothesFront").GetComponent<SpriteMeshInstance> ();
+			leftSleeve = clothesHolder.Find ("ClothesSleeveLeft").GetComponent<SpriteMeshInstance> ();
+			rightSleeve = clothesHolder.Find ("ClothesSleeveRight").GetComponent<SpriteMeshInstance> ();
+
+			Transform hairBackHolder = clothesHolder.Find ("HairBackHolder");
+			// If several children are active, the last active one wins; if none is active,
+			// activeHairBack stays null.
+			for (int i = 0; i < hairBackHolder.childCount; i++) {
+				if (hairBackHolder.GetChild (i).gameObject.activeSelf) {
+					activeHairBack = hairBackHolder.GetChild (i).gameObject;
+				}
+			}
+
+			Transform hairFrontHolder = clothesHolder.Find ("HairFrontHolder");
+			for (int i = 0; i < hairFrontHolder.childCount; i++) {
+				if (hairFrontHolder.GetChild (i).gameObject.activeSelf) {
+					activeHairFront = hairFrontHolder.GetChild (i).gameObject;
 				}
 			}
 		}
@@ -268,12 +276,14 @@ public class StoryCharacter : MonoBehaviour {
 
 	public void SetupHairForCharacter (string hairstyle)
 	{
+		// Lazy init, as on the simple-2D path, lets a character not shown yet change its hair.
+		InitializeDressupAnima2D ();
 		// alokriraj sve prethodne
 		activeHairBack.SetActive (false);
 		activeHairFront.SetActive (false);
 
-		// Relies on Awake having set clothesHolder on the Anima2D path. A hairstyle name that
-		// matches no child leaves both layers hidden, but the name is still saved.
+		// A hairstyle name that matches no child leaves both layers hidden, but the name is still
+		// saved.
 		Transform hairBackHolder = clothesHolder.Find ("HairBackHolder");
 		for (int i = 0; i < hairBackHolder.childCount; i++) {
 			if (hairBackHolder.GetChild (i).name.Equals (hairstyle)) {

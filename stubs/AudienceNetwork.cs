@@ -65,9 +65,10 @@ namespace AudienceNetwork
 
 		public void RegisterGameObjectForImpression(GameObject gameObject, Button[] clickableButtons)
 		{
-			gameObject.AddComponent<NativeAdHandler>();
+			// A click counts for this ad only while its handler is on the object; a later registration replaces it.
+			NativeAdHandler handler = gameObject.AddComponent<NativeAdHandler>();
 			foreach (Button b in clickableButtons)
-				b.onClick.AddListener(() => { if (NativeAdDidClick != null) NativeAdDidClick(); });
+				b.onClick.AddListener(() => { if (handler != null && NativeAdDidClick != null) NativeAdDidClick(); });
 		}
 
 		public IEnumerator LoadIconImage(string url)

@@ -62,6 +62,19 @@ public class ActionTests
 	}
 
 	[Fact]
+	public void AnSmsAfterAnEmptyLineShowsItsText()
+	{
+		using (Play play = new Play())
+		{
+			play.WriteChapter(1, "<storyItem type='StoryLine'><line actor='Anna' emotion='happy'>R1 Hello.</line><line actor='Anna' emotion='happy'></line><line actor='Ben' emotion='happy'>R2 Hi there.</line>"
+				+ "<line actor='Anna' emotion='happy' action='Sms'>S1 Text me.</line><line actor='Ben' emotion='happy'>R3 Done.</line></storyItem>");
+			string[] s = play.Run("chapter 1|||||");
+			Assert.Contains("SMSBackground.Text: S1 Text me.", s[5]);
+			Assert.Contains("Bubble.Text: R3 Done.", s[6]);
+		}
+	}
+
+	[Fact]
 	public void APhoneCallRingsOrDialsThenTalksUntilALineWithoutOne()
 	{
 		using (Play play = At(4, 0, "street"))
@@ -103,12 +116,14 @@ public class ActionTests
 	}
 
 	[Fact]
-	public void ASelfieHoldsTheStoryUntilTheShutterIsTaken()
+	public void ASelfieHoldsTheStoryUntilTheShutterIsTakenThenRunsWhatIsQueuedBehindIt()
 	{
 		using (Play play = At(6, 0, "street"))
 		{
 			string[] s = play.Run("chapter 2||click ShutterButton");
 			Assert.Contains("Character_Anna (happy)", s[2]);
+			Assert.DoesNotContain("Character_Ben", s[2] + s[3]);
+			Assert.Contains("played sound bell", s[3]);
 			Assert.Contains("[ShutterButton] Take selfie", s[2]);
 			Assert.DoesNotContain("Bubble", s[2]);
 			Assert.DoesNotContain("ExitButton", s[2]);
@@ -241,6 +256,18 @@ public class ActionTests
 			Assert.Null(play.Pref("Conditions_Chapter1"));
 			Assert.Null(play.Pref("Conditions_Chapter2"));
 			Assert.Equal("late", play.Pref("ClearedConditions"));
+		}
+	}
+
+	[Fact]
+	public void AConditionClearedInAnEarlierRunStaysClearedWhenAnotherIsSet()
+	{
+		using (Play play = new Play("LastUnlockedChapter\t2", "Conditions_Chapter1\tbrave", "ClearedConditions\tbrave"))
+		{
+			play.WriteChapter(2, "<storyItem type='StoryLine'><line actor='Anna' emotion='happy' action='SetCondition_wise'>W1 Wise words.</line></storyItem>"
+				+ "<storyItem type='StoryLine' condition='brave'><line actor='Ben' emotion='happy'>B1 So brave!</line></storyItem><storyItem type='StoryLine'><line actor='Ben' emotion='happy'>E1 The end.</line></storyItem>");
+			play.Run("chapter 2");
+			Assert.Contains("Bubble.Text: E1 The end.", play.Run("chapter 2|")[2]);
 		}
 	}
 }

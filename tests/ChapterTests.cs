@@ -7,6 +7,41 @@ public class ChapterTests
 	const string ToChoice = "chapter 1|||type InputField Sam|click ButtonOK||||||";
 
 	[Fact]
+	public void AReplayedChapterUnlocksNothing()
+	{
+		using (Play play = new Play("LastUnlockedChapter\t3", "LastCompletedChapter\t2"))
+		{
+			play.WriteChapter(1, "<storyItem type='Narator'><line actor='Narator' emotion='neutral'>The end.</line></storyItem>");
+			Assert.Contains("[Chapter3] Chapter 3\n[Chapter4] Chapter 4 (locked)", play.Run("chapter 1|")[2]);
+			Assert.Equal("3", play.Pref("LastUnlockedChapter"));
+		}
+	}
+
+	[Fact]
+	public void ResumingOnAnItemThatItsConditionNowSkipsStartsTheNextOneAtItsFirstLine()
+	{
+		// Left on the second line of an item whose first line cleared its condition.
+		using (Play play = new Play("CurrentStoryItemIndex\t0", "CurrentStoryLineIndex\t1", "ClearedConditions\tkey"))
+		{
+			play.WriteChapter(1, "<storyItem type='StoryLine' condition='key'><line actor='Anna' emotion='happy' action='ClearCondition_key'>K1 Mine.</line><line actor='Anna' emotion='happy'>K2 Gone.</line></storyItem>"
+				+ "<storyItem type='StoryLine'><line actor='Ben' emotion='happy'>N1 Next.</line><line actor='Ben' emotion='happy'>N2 Then.</line></storyItem>");
+			Assert.Contains("Bubble.Text: N1 Next.", play.Run("chapter 1")[1]);
+		}
+	}
+
+	[Fact]
+	public void AQuestionShowsItsRichTextAsStoryLinesDo()
+	{
+		using (Play play = new Play())
+		{
+			play.WriteChapter(1, "<storyItem type='Choices'><line actor='Anna' emotion='happy'>&lt;b&gt;Really&lt;/b&gt;?</line><answer idResponse='0'>Yes.</answer><answer idResponse='1'>No.</answer><storyItem /><storyItem /></storyItem>");
+			string[] s = play.Run("chapter 1|");
+			Assert.Contains("Bubble.Text: <b>Really</b>?", s[1]);
+			Assert.Contains("Question(Clone).Text: <b>Really</b>?", s[2]);
+		}
+	}
+
+	[Fact]
 	public void PlaysChapterOneFromItsFirstLineToItsEnd()
 	{
 		using (Play play = new Play())

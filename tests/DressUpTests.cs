@@ -62,6 +62,19 @@ public class DressUpTests
 	}
 
 	[Fact]
+	public void AnAnima2DCharacterNotShownYetTakesTheNewHairWhenItAppears()
+	{
+		using (Play play = new Play("LastUnlockedChapter\t3"))
+		{
+			play.WriteChapter(3, "<storyItem type='StoryLine'><line actor='Me' emotion='happy'>M1 Hello.</line><line actor='Me' emotion='happy' action='DressUpHair_Bun_Anna'>M2 Try a bun, Anna.</line><line actor='Anna' emotion='happy'>A1 Like this?</line></storyItem>");
+			string[] s = play.Run("chapter 3||");
+			Assert.Contains("Bubble.Text: M2 Try a bun, Anna.", s[2]);
+			Assert.Contains("Bun=Anna_Bun_HairBack_Mesh, Bun=Anna_Bun_HairFront_Mesh", s[3]);
+			Assert.Equal("Bun", play.Pref("HairChanged_Anna"));
+		}
+	}
+
+	[Fact]
 	public void Anima2DCharactersSwitchMeshesAndHairAndKeepThemInALaterRun()
 	{
 		using (Play play = new Play(Unlocked))

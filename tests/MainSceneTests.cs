@@ -28,11 +28,11 @@ public class MainSceneTests
 		File.WriteAllText(settings, text);
 	}
 
-	/// <summary>A Play whose chapter 1 is a single line, so one tap ends it.</summary>
-	static Play OneLineChapter(params string[] prefs)
+	/// <summary>A Play whose chapter is a single line, so one tap ends it.</summary>
+	static Play OneLineChapter(int chapter, params string[] prefs)
 	{
 		Play play = new Play(prefs);
-		File.WriteAllText(Path.Combine(play.CopyResources(), "Chapter01_en.xml"), "<xml><characters_en>Narator</characters_en><characters_Translation>Narrator</characters_Translation><storyItem type=\"Narator\"><line actor=\"Narator\" emotion=\"neutral\">The end.</line></storyItem></xml>");
+		play.WriteChapter(chapter, "<storyItem type='Narator'><line actor='Narator' emotion='neutral'>The end.</line></storyItem>");
 		return play;
 	}
 
@@ -185,7 +185,7 @@ public class MainSceneTests
 	[Fact]
 	public void AChapterEndUnlocksTheNextChapterAtOnceAnimatedOnceAndFetchesTheChapterTwoAhead()
 	{
-		using (Play play = OneLineChapter())
+		using (Play play = OneLineChapter(1))
 		{
 			string[] s = play.Run("chapter 1||scene MainScene");
 			Assert.Contains("MiddleBubble.Text: The end.", s[1]);
@@ -200,9 +200,9 @@ public class MainSceneTests
 	[Fact]
 	public void AWaitFromTheSettingsIsCountedAcrossARestartBeforeTheChapterUnlocks()
 	{
-		using (Play play = OneLineChapter("LastUnlockedChapter\t2"))
+		using (Play play = OneLineChapter(2, "LastUnlockedChapter\t2"))
 		{
-			string[] s = play.Run("chapter 1||wait 20");
+			string[] s = play.Run("chapter 2||wait 20");
 			Assert.Contains("[Chapter3] Chapter 3 (locked)", s[2]);
 			Assert.DoesNotContain("(Unlock)", s[2]);
 			Assert.InRange(int.Parse(play.Pref("ChapterTimer3")), 30, 45);
@@ -219,7 +219,7 @@ public class MainSceneTests
 	[Fact]
 	public void TheChapterTwoAheadIsNotFetchedWhenDownloadedOrUnlistedAndAMissingBundleIsNotMarked()
 	{
-		using (Play downloaded = OneLineChapter("DownloadedChapter3\t1"), unlisted = OneLineChapter(), missing = OneLineChapter())
+		using (Play downloaded = OneLineChapter(1, "DownloadedChapter3\t1"), unlisted = OneLineChapter(1), missing = OneLineChapter(1))
 		{
 			downloaded.Run("chapter 1|");
 			Assert.False(File.Exists(Path.Combine(downloaded.DataPath, "chapter03")));

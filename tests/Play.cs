@@ -54,6 +54,12 @@ public class Play : IDisposable
 		return ResourcesPath;
 	}
 
+	/// <summary>Chapter n, in a copy of the Resources folder, told in these story items by Me, Anna, Ben and the narrator.</summary>
+	public void WriteChapter(int chapter, string items)
+	{
+		File.WriteAllText(Path.Combine(ResourcesPath ?? CopyResources(), "Chapter0" + chapter + "_en.xml"), "<xml><characters_en>Me,Anna,Ben,Narator</characters_en><characters_Translation>Me,Anna,Ben,Narrator</characters_Translation>" + items + "</xml>");
+	}
+
 	public string Pref(string key)
 	{
 		string line = File.ReadAllLines(Path.Combine(DataPath, "PlayerPrefs.txt")).FirstOrDefault(l => l.StartsWith(key + "\t"));

@@ -362,7 +362,11 @@ public static class Scenes
 		calendar.dayText = Tmp("Day", calendarHolder);
 		calendar.monthText = Tmp("Month", calendarHolder);
 		Transform sms = Phone(story.allCharactersHolder, "SMS");
-		Tmp("Text", Node("SMSBackground", Node("IncomingMessageHolder", sms).transform).transform);
+		// An Animator where the bubbles have theirs, which the story plays after an empty line. It is off:
+		// the phone shows its messages through the states of its AnimationHolder.
+		Animator messages = Anim(Node("IncomingMessageHolder", sms));
+		messages.enabled = false;
+		Tmp("Text", Node("SMSBackground", messages.transform).transform);
 		Transform call = Phone(story.allCharactersHolder, "Call").Find("TextHolder");
 		Txt("Label", Node("IncomingCallHolder", call, false).transform, "Incoming call");
 		Txt("Label", Node("CallingHolder", call, false).transform, "Calling...");

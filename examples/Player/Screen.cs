@@ -53,7 +53,7 @@ public static class Screen
 		if (!go.activeSelf)
 			return;
 		Animator animator = go.GetComponent<Animator>();
-		string state = animator == null ? null : animator.GetState(0);
+		string state = animator == null || !animator.enabled ? null : animator.GetState(0);
 		// An empty line shows only the tap button of its bubble.
 		if (state != null && (state.StartsWith("Hide") || state == "BGHide" || state == "ShowOnlyTapButton"))
 			return;

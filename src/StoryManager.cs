@@ -911,14 +911,15 @@ public class StoryManager : MonoBehaviour
             // The first child must be the question line. Answers are read only from <answer>
             // children.
             XmlNode questionNode = temporaryStoryItem.ChildNodes.Item(0); //Each choice begins with question
+            // Decoded for &lt; and &gt; as story lines are.
+            string questionText = questionNode.InnerXml.Replace("&lt;", "<").Replace("&gt;", ">");
             if (questionNode.Attributes["action"] != null)
             {
-                // Decoded for &lt; and &gt; as story lines are.
-                tempQuestion = new Line(questionNode.Attributes["actor"].Value, questionNode.Attributes["emotion"].Value, questionNode.InnerXml.Replace("&lt;", "<").Replace("&gt;", ">"), questionNode.Attributes["action"].Value);
+                tempQuestion = new Line(questionNode.Attributes["actor"].Value, questionNode.Attributes["emotion"].Value, questionText, questionNode.Attributes["action"].Value);
             }
             else
             {
-                tempQuestion = new Line(questionNode.Attributes["actor"].Value, questionNode.Attributes["emotion"].Value, questionNode.InnerXml.Replace("&lt;", "<").Replace("&gt;", ">"));
+                tempQuestion = new Line(questionNode.Attributes["actor"].Value, questionNode.Attributes["emotion"].Value, questionText);
             }
 
             if (temporaryAnswers == null)

@@ -9,9 +9,8 @@ public class ChapterTests
 	[Fact]
 	public void AReplayedChapterUnlocksNothing()
 	{
-		using (Play play = new Play("LastUnlockedChapter\t3", "LastCompletedChapter\t2"))
+		using (Play play = Play.OneLineChapter(1, "LastUnlockedChapter\t3", "LastCompletedChapter\t2"))
 		{
-			play.WriteChapter(1, "<storyItem type='Narator'><line actor='Narator' emotion='neutral'>The end.</line></storyItem>");
 			Assert.Contains("[Chapter3] Chapter 3\n[Chapter4] Chapter 4 (locked)", play.Run("chapter 1|")[2]);
 			Assert.Equal("3", play.Pref("LastUnlockedChapter"));
 		}

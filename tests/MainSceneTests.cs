@@ -28,14 +28,6 @@ public class MainSceneTests
 		File.WriteAllText(settings, text);
 	}
 
-	/// <summary>A Play whose chapter is a single line, so one tap ends it.</summary>
-	static Play OneLineChapter(int chapter, params string[] prefs)
-	{
-		Play play = new Play(prefs);
-		play.WriteChapter(chapter, "<storyItem type='Narator'><line actor='Narator' emotion='neutral'>The end.</line></storyItem>");
-		return play;
-	}
-
 	[Fact]
 	public void OneTileFollowsTheLastCompletedChapterWithinTheListOrEachTileTakesItsPosition()
 	{
@@ -185,7 +177,7 @@ public class MainSceneTests
 	[Fact]
 	public void AChapterEndUnlocksTheNextChapterAtOnceAnimatedOnceAndFetchesTheChapterTwoAhead()
 	{
-		using (Play play = OneLineChapter(1))
+		using (Play play = Play.OneLineChapter(1))
 		{
 			string[] s = play.Run("chapter 1||scene MainScene");
 			Assert.Contains("MiddleBubble.Text: The end.", s[1]);
@@ -200,7 +192,7 @@ public class MainSceneTests
 	[Fact]
 	public void AWaitFromTheSettingsIsCountedAcrossARestartBeforeTheChapterUnlocks()
 	{
-		using (Play play = OneLineChapter(2, "LastUnlockedChapter\t2"))
+		using (Play play = Play.OneLineChapter(2, "LastUnlockedChapter\t2"))
 		{
 			string[] s = play.Run("chapter 2||wait 20");
 			Assert.Contains("[Chapter3] Chapter 3 (locked)", s[2]);
@@ -219,7 +211,7 @@ public class MainSceneTests
 	[Fact]
 	public void TheChapterTwoAheadIsNotFetchedWhenDownloadedOrUnlistedAndAMissingBundleIsNotMarked()
 	{
-		using (Play downloaded = OneLineChapter(1, "DownloadedChapter3\t1"), unlisted = OneLineChapter(1), missing = OneLineChapter(1))
+		using (Play downloaded = Play.OneLineChapter(1, "DownloadedChapter3\t1"), unlisted = Play.OneLineChapter(1), missing = Play.OneLineChapter(1))
 		{
 			downloaded.Run("chapter 1|");
 			Assert.False(File.Exists(Path.Combine(downloaded.DataPath, "chapter03")));

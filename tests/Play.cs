@@ -60,6 +60,14 @@ public class Play : IDisposable
 		File.WriteAllText(Path.Combine(ResourcesPath ?? CopyResources(), "Chapter0" + chapter + "_en.xml"), "<xml><characters_en>Me,Anna,Ben,Narator</characters_en><characters_Translation>Me,Anna,Ben,Narrator</characters_Translation>" + items + "</xml>");
 	}
 
+	/// <summary>A Play whose chapter is a single line, so one tap ends it.</summary>
+	public static Play OneLineChapter(int chapter, params string[] prefs)
+	{
+		Play play = new Play(prefs);
+		play.WriteChapter(chapter, "<storyItem type='Narator'><line actor='Narator' emotion='neutral'>The end.</line></storyItem>");
+		return play;
+	}
+
 	public string Pref(string key)
 	{
 		string line = File.ReadAllLines(Path.Combine(DataPath, "PlayerPrefs.txt")).FirstOrDefault(l => l.StartsWith(key + "\t"));

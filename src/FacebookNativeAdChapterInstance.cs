@@ -65,8 +65,8 @@ public class FacebookNativeAdChapterInstance : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Each call clears earlier content and builds a new NativeAd for the placement. Every time the
-	/// tile shows, it requests a fresh ad.
+	/// Each call clears earlier content, disposes the previous NativeAd and builds a new one for the
+	/// placement. Every time the tile shows, it requests a fresh ad.
 	/// </summary>
 	public void CheckAndLoadAd()
 	{
@@ -87,6 +87,8 @@ public class FacebookNativeAdChapterInstance : MonoBehaviour {
 			
 			adChoices.ResetNativeAd();
 			
+			if(nativeAd != null)
+				nativeAd.Dispose();
 			nativeAd = new NativeAd(GlobalVariables.nativeAdPlacementChapter);
 			
 			nativeAd.RegisterGameObjectForImpression (this.gameObject, new Button[] { transform.GetChild(0).Find("Button").GetComponent<Button>() });

@@ -72,12 +72,12 @@ public class FakeLoading : MonoBehaviour {
 		{
 			CancelInvoke("DisableFakeLoadingPopup");
 
-			// An empty message hides at once. Otherwise it is seconds, e.g. "0.5". Non-numeric
+			// An empty message hides at once. Otherwise it is seconds, e.g. "0.5" on any locale. Non-numeric
 			// text throws FormatException.
 			if(message.Equals(string.Empty))
 				DisableFakeLoadingPopup();
 			else
-				Invoke("DisableFakeLoadingPopup", float.Parse(message));
+				Invoke("DisableFakeLoadingPopup", float.Parse(message, System.Globalization.CultureInfo.InvariantCulture));
 		}
 	}
 }

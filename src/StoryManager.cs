@@ -1275,8 +1275,8 @@ public class StoryManager : MonoBehaviour
             else
             {
                 // Uses temporaryLineForVariousPurposes, which is the line passed in on every
-                // normal call. An actor missing from the name list throws here.
-                activeCharacter.Find("AnimationHolder/PhoneHolder/TextHolder/CharacterThumbAndNameHolder/Name").GetComponent<TextMeshProUGUI>().text = actorTranslations[GetIndexOfActorName(temporaryLineForVariousPurposes.actor)];
+                // normal call. An actor missing from the name list shows its raw script name.
+                activeCharacter.Find("AnimationHolder/PhoneHolder/TextHolder/CharacterThumbAndNameHolder/Name").GetComponent<TextMeshProUGUI>().text = GetIndexOfActorName(temporaryLineForVariousPurposes.actor) != -1 ? actorTranslations[GetIndexOfActorName(temporaryLineForVariousPurposes.actor)] : temporaryLineForVariousPurposes.actor;
             }
             // The call object takes the caller's name so the next line by the same caller is not
             // treated as a speaker change.
@@ -1446,8 +1446,8 @@ public class StoryManager : MonoBehaviour
         }
         else
         {
-            // Throws for actors not in the name list, since GetIndexOfActorName returns -1.
-            nameForActiveCharacter.text = actorTranslations[GetIndexOfActorName(temporaryLineForVariousPurposes.actor)];
+            // Unknown actors show their raw script name.
+            nameForActiveCharacter.text = GetIndexOfActorName(temporaryLineForVariousPurposes.actor) != -1 ? actorTranslations[GetIndexOfActorName(temporaryLineForVariousPurposes.actor)] : temporaryLineForVariousPurposes.actor;
         }
 
         activeCharacter.Find("AnimationHolder/PhoneHolder/TextHolder/CharacterThumbAndNameHolder/ThumbMask/CharacterThumb").GetComponent<Image>().sprite = FindThumbnail(temporaryLineForVariousPurposes.actor);
@@ -1574,11 +1574,11 @@ public class StoryManager : MonoBehaviour
                 temporaryActions.Clear();
             }
             temporaryActions = action.Split('#').ToList();
-            // A line without an Sms or HiddenSms action ends the SMS view, and one without
+            // A line without an Sms, SmsMe or HiddenSms action ends the SMS view, and one without
             // PhoneCall or PhoneTalking ends the call. Both are skipped while a choice response is
             // being handled, so an answer's action does not close the phone. The object's name
             // goes back to its placeholder.
-            if (!temporaryActions.Contains("Sms") && !temporaryActions.Contains("HiddenSms") && smsActive && activeCharacter != null)
+            if (!temporaryActions.Contains("Sms") && !temporaryActions.Contains("SmsMe") && !temporaryActions.Contains("HiddenSms") && smsActive && activeCharacter != null)
             {
                 if (!responseSelected)
                 {
@@ -3033,8 +3033,8 @@ public class StoryManager : MonoBehaviour
             }
             activeCharacter.gameObject.SetActive(false);
             activeCharacter.SetParent(allCharactersHolder);
-            // Uses currentStoryLineIndex, so it only fits StoryLine items.
-            currentStoryLineItem.lines[currentStoryLineIndex].actor = activeCharacter.GetComponent<StoryCharacter>().name;
+            // The line being shown, also when it is a Choices item's question.
+            temporaryLineForVariousPurposes.actor = activeCharacter.GetComponent<StoryCharacter>().name;
         }
         activeCharacter = allCharactersHolder.Find("Character_Narator_Clock");
         SoundManager.Instance.Play_ClockTicking();
@@ -3054,7 +3054,7 @@ public class StoryManager : MonoBehaviour
             }
             activeCharacter.gameObject.SetActive(false);
             activeCharacter.SetParent(allCharactersHolder);
-            currentStoryLineItem.lines[currentStoryLineIndex].actor = activeCharacter.GetComponent<StoryCharacter>().name;
+            temporaryLineForVariousPurposes.actor = activeCharacter.GetComponent<StoryCharacter>().name;
         }
         activeCharacter = allCharactersHolder.Find("Character_Narator_Calendar");
         // Calendar.animating is static. It stops a second randomization while one is showing, and

@@ -10,6 +10,16 @@ public class ActionTests
 		return new Play(new[] { "LastUnlockedChapter\t2", "CustomPlayerName\tSam", "CurrentStoryItemIndex\t" + item, "CurrentStoryLineIndex\t" + line, "CurrentBG\t" + background }.Concat(prefs).ToArray());
 	}
 
+	/// <summary>The screens of a chapter 1 told in these story items, played with these commands.</summary>
+	static string[] Chapter1(string items, string commands)
+	{
+		using (Play play = new Play())
+		{
+			play.WriteChapter(1, items);
+			return play.Run(commands);
+		}
+	}
+
 	[Fact]
 	public void SoundsMusicAndParticlesPlayOnceOrLoopUntilStopped()
 	{
@@ -40,6 +50,10 @@ public class ActionTests
 			Assert.DoesNotContain("Calendar", s[5]);
 			Assert.Contains("LeftBubble.Text: On my birthday, too.", s[5]);
 		}
+		// On a choice's question too.
+		string[] written = Chapter1("<storyItem type='StoryLine'><line actor='Anna' emotion='happy'>Hi.</line></storyItem><storyItem type='Choices'><line actor='Anna' emotion='confused' action='ClockOnly'>Late already?</line><answer idResponse='0'>Yes.</answer></storyItem>", "chapter 1||");
+		Assert.Contains("Character_Narator_Clock\nClockFace: [clock]\nMiddleBubble.Name: Anna\nMiddleBubble.Text: Late already?", written[2]);
+		Assert.Contains("Question(Clone).Text: Late already?", written[3]);
 	}
 
 	[Fact]
@@ -47,18 +61,24 @@ public class ActionTests
 	{
 		using (Play play = At(3, 0, "street"))
 		{
-			string[] s = play.Run("chapter 2|||||");
+			string[] s = play.Run("chapter 2||||tap 0.2||||");
 			Assert.Contains("Character_SMS: CharacterThumb=Anna_Thumb\nCharacter_SMS.Name: Anna\n", s[1]);
 			Assert.Contains("played sound SmsSound", s[1]);
 			Assert.DoesNotContain("SMSBackground", s[1]);
 			Assert.Contains("Character_SMS.Name: Anna\nSMSBackground.Text: Where are you, Sam?", s[2]);
 			Assert.Contains("Character_SMS.Name: Anna\nSMSBackground.Text: Answer me!", s[3]);
 			Assert.Contains("Character_SMS: CharacterThumb=Me_Thumb\nCharacter_SMS.Name: Sam\nSMSBackground.Text: Almost there.", s[4]);
-			Assert.Contains("Character_SMS: CharacterThumb=Ben_Thumb, CharacterThumbHidden=HiddenThumb\nCharacter_SMS.Name: ???????\nSMSBackground.Text: Guess who?", s[5]);
-			Assert.DoesNotContain("SMS", s[6]);
-			Assert.Contains("Character_Anna (confused)", s[6]);
-			Assert.Contains("Bubble.Text: Who was that?", s[6]);
+			// A second line of mine goes on in the open phone, typing at once.
+			Assert.Contains("Character_SMS.Name: Sam\nSMSBackground.Text: Two", s[5]);
+			Assert.Contains("SMSBackground.Text: Two minutes.", s[6]);
+			Assert.Contains("Character_SMS: CharacterThumb=Ben_Thumb, CharacterThumbHidden=HiddenThumb\nCharacter_SMS.Name: ???????\nSMSBackground.Text: Guess who?", s[7]);
+			Assert.DoesNotContain("SMS", s[8]);
+			Assert.Contains("Character_Anna (confused)", s[8]);
+			Assert.Contains("Bubble.Text: Who was that?", s[8]);
 		}
+		// An actor left out of the chapter's names shows under the name written in the script.
+		string[] written = Chapter1("<storyItem type='StoryLine'><line actor='Anna' emotion='annoyed' action='Sms'>Hi.</line><line actor='Zed' emotion='neutral' action='Sms'>Who am I?</line></storyItem>", "chapter 1|||");
+		Assert.Contains("Character_SMS.Name: Zed\nSMSBackground.Text: Who am I?", written[3]);
 	}
 
 	[Fact]
@@ -93,6 +113,8 @@ public class ActionTests
 			Assert.Contains("Character_Call: CharacterThumb=Me_Thumb\nCharacter_Call.Name: Sam\nCharacter_Call.Label: On the phone", s[6]);
 			Assert.Contains("Bubble.Text: I'm at the door!", s[6]);
 		}
+		string[] written = Chapter1("<storyItem type='StoryLine'><line actor='Zed' emotion='neutral' action='PhoneCall'>Guess who.</line></storyItem>", "chapter 1");
+		Assert.Contains("Character_Call.Name: Zed", written[1]);
 	}
 
 	[Fact]
@@ -209,7 +231,7 @@ public class ActionTests
 	{
 		using (Play play = At(10, 1, "home"))
 		{
-			// ChangePlayerName#ChangeBg_street, then HideName#ChangeBg_park#MemoryStart.
+			// ChangeBg_street#ChangePlayerName, then HideName#ChangeBg_park#MemoryStart.
 			string[] s = play.Run("chapter 2|tap 0.5|wait 2|type InputField Kim|click ButtonOK|tap 0.5|wait 3");
 			Assert.Contains("Bubble.Text: Home at last.", s[1]);
 			Assert.Contains("Backdrop <home>", s[2]);

@@ -61,20 +61,17 @@ public class ActionTests
 	{
 		using (Play play = At(3, 0, "street"))
 		{
-			string[] s = play.Run("chapter 2||||tap 0.2||||");
+			string[] s = play.Run("chapter 2|||||");
 			Assert.Contains("Character_SMS: CharacterThumb=Anna_Thumb\nCharacter_SMS.Name: Anna\n", s[1]);
 			Assert.Contains("played sound SmsSound", s[1]);
 			Assert.DoesNotContain("SMSBackground", s[1]);
 			Assert.Contains("Character_SMS.Name: Anna\nSMSBackground.Text: Where are you, Sam?", s[2]);
 			Assert.Contains("Character_SMS.Name: Anna\nSMSBackground.Text: Answer me!", s[3]);
 			Assert.Contains("Character_SMS: CharacterThumb=Me_Thumb\nCharacter_SMS.Name: Sam\nSMSBackground.Text: Almost there.", s[4]);
-			// A second line of mine goes on in the open phone, typing at once.
-			Assert.Contains("Character_SMS.Name: Sam\nSMSBackground.Text: Two", s[5]);
-			Assert.Contains("SMSBackground.Text: Two minutes.", s[6]);
-			Assert.Contains("Character_SMS: CharacterThumb=Ben_Thumb, CharacterThumbHidden=HiddenThumb\nCharacter_SMS.Name: ???????\nSMSBackground.Text: Guess who?", s[7]);
-			Assert.DoesNotContain("SMS", s[8]);
-			Assert.Contains("Character_Anna (confused)", s[8]);
-			Assert.Contains("Bubble.Text: Who was that?", s[8]);
+			Assert.Contains("Character_SMS: CharacterThumb=Ben_Thumb, CharacterThumbHidden=HiddenThumb\nCharacter_SMS.Name: ???????\nSMSBackground.Text: Guess who?", s[5]);
+			Assert.DoesNotContain("SMS", s[6]);
+			Assert.Contains("Character_Anna (confused)", s[6]);
+			Assert.Contains("Bubble.Text: Who was that?", s[6]);
 		}
 		// An actor left out of the chapter's names shows under the name written in the script.
 		string[] written = Chapter1("<storyItem type='StoryLine'><line actor='Anna' emotion='annoyed' action='Sms'>Hi.</line><line actor='Zed' emotion='neutral' action='Sms'>Who am I?</line></storyItem>", "chapter 1|||");

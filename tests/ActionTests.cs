@@ -10,16 +10,6 @@ public class ActionTests
 		return new Play(new[] { "LastUnlockedChapter\t2", "CustomPlayerName\tSam", "CurrentStoryItemIndex\t" + item, "CurrentStoryLineIndex\t" + line, "CurrentBG\t" + background }.Concat(prefs).ToArray());
 	}
 
-	/// <summary>The screens of a chapter 1 told in these story items, played with these commands.</summary>
-	static string[] Chapter1(string items, string commands)
-	{
-		using (Play play = new Play())
-		{
-			play.WriteChapter(1, items);
-			return play.Run(commands);
-		}
-	}
-
 	[Fact]
 	public void SoundsMusicAndParticlesPlayOnceOrLoopUntilStopped()
 	{
@@ -51,7 +41,7 @@ public class ActionTests
 			Assert.Contains("LeftBubble.Text: On my birthday, too.", s[5]);
 		}
 		// On a choice's question too.
-		string[] written = Chapter1("<storyItem type='StoryLine'><line actor='Anna' emotion='happy'>Hi.</line></storyItem><storyItem type='Choices'><line actor='Anna' emotion='confused' action='ClockOnly'>Late already?</line><answer idResponse='0'>Yes.</answer></storyItem>", "chapter 1||");
+		string[] written = Play.Chapter1("<storyItem type='StoryLine'><line actor='Anna' emotion='happy'>Hi.</line></storyItem><storyItem type='Choices'><line actor='Anna' emotion='confused' action='ClockOnly'>Late already?</line><answer idResponse='0'>Yes.</answer></storyItem>", "chapter 1||");
 		Assert.Contains("Character_Narator_Clock\nClockFace: [clock]\nMiddleBubble.Name: Anna\nMiddleBubble.Text: Late already?", written[2]);
 		Assert.Contains("Question(Clone).Text: Late already?", written[3]);
 	}
@@ -74,21 +64,17 @@ public class ActionTests
 			Assert.Contains("Bubble.Text: Who was that?", s[6]);
 		}
 		// An actor left out of the chapter's names shows under the name written in the script.
-		string[] written = Chapter1("<storyItem type='StoryLine'><line actor='Anna' emotion='annoyed' action='Sms'>Hi.</line><line actor='Zed' emotion='neutral' action='Sms'>Who am I?</line></storyItem>", "chapter 1|||");
+		string[] written = Play.Chapter1("<storyItem type='StoryLine'><line actor='Anna' emotion='annoyed' action='Sms'>Hi.</line><line actor='Zed' emotion='neutral' action='Sms'>Who am I?</line></storyItem>", "chapter 1|||");
 		Assert.Contains("Character_SMS.Name: Zed\nSMSBackground.Text: Who am I?", written[3]);
 	}
 
 	[Fact]
 	public void AnSmsAfterAnEmptyLineShowsItsText()
 	{
-		using (Play play = new Play())
-		{
-			play.WriteChapter(1, "<storyItem type='StoryLine'><line actor='Anna' emotion='happy'>R1 Hello.</line><line actor='Anna' emotion='happy'></line><line actor='Ben' emotion='happy'>R2 Hi there.</line>"
-				+ "<line actor='Anna' emotion='happy' action='Sms'>S1 Text me.</line><line actor='Ben' emotion='happy'>R3 Done.</line></storyItem>");
-			string[] s = play.Run("chapter 1|||||");
-			Assert.Contains("SMSBackground.Text: S1 Text me.", s[5]);
-			Assert.Contains("Bubble.Text: R3 Done.", s[6]);
-		}
+		string[] s = Play.Chapter1("<storyItem type='StoryLine'><line actor='Anna' emotion='happy'>R1 Hello.</line><line actor='Anna' emotion='happy'></line><line actor='Ben' emotion='happy'>R2 Hi there.</line>"
+			+ "<line actor='Anna' emotion='happy' action='Sms'>S1 Text me.</line><line actor='Ben' emotion='happy'>R3 Done.</line></storyItem>", "chapter 1|||||");
+		Assert.Contains("SMSBackground.Text: S1 Text me.", s[5]);
+		Assert.Contains("Bubble.Text: R3 Done.", s[6]);
 	}
 
 	[Fact]
@@ -110,7 +96,7 @@ public class ActionTests
 			Assert.Contains("Character_Call: CharacterThumb=Me_Thumb\nCharacter_Call.Name: Sam\nCharacter_Call.Label: On the phone", s[6]);
 			Assert.Contains("Bubble.Text: I'm at the door!", s[6]);
 		}
-		string[] written = Chapter1("<storyItem type='StoryLine'><line actor='Zed' emotion='neutral' action='PhoneCall'>Guess who.</line></storyItem>", "chapter 1");
+		string[] written = Play.Chapter1("<storyItem type='StoryLine'><line actor='Zed' emotion='neutral' action='PhoneCall'>Guess who.</line></storyItem>", "chapter 1");
 		Assert.Contains("Character_Call.Name: Zed", written[1]);
 	}
 

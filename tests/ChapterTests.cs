@@ -31,13 +31,9 @@ public class ChapterTests
 	[Fact]
 	public void AQuestionShowsItsRichTextAsStoryLinesDo()
 	{
-		using (Play play = new Play())
-		{
-			play.WriteChapter(1, "<storyItem type='Choices'><line actor='Anna' emotion='happy'>&lt;b&gt;Really&lt;/b&gt;?</line><answer idResponse='0'>Yes.</answer><answer idResponse='1'>No.</answer><storyItem /><storyItem /></storyItem>");
-			string[] s = play.Run("chapter 1|");
-			Assert.Contains("Bubble.Text: <b>Really</b>?", s[1]);
-			Assert.Contains("Question(Clone).Text: <b>Really</b>?", s[2]);
-		}
+		string[] s = Play.Chapter1("<storyItem type='Choices'><line actor='Anna' emotion='happy'>&lt;b&gt;Really&lt;/b&gt;?</line><answer idResponse='0'>Yes.</answer><answer idResponse='1'>No.</answer><storyItem /><storyItem /></storyItem>", "chapter 1|");
+		Assert.Contains("Bubble.Text: <b>Really</b>?", s[1]);
+		Assert.Contains("Question(Clone).Text: <b>Really</b>?", s[2]);
 	}
 
 	[Fact]

@@ -68,6 +68,16 @@ public class Play : IDisposable
 		return play;
 	}
 
+	/// <summary>The screens of a chapter 1 told in these story items, played with these commands.</summary>
+	public static string[] Chapter1(string items, string commands)
+	{
+		using (Play play = new Play())
+		{
+			play.WriteChapter(1, items);
+			return play.Run(commands);
+		}
+	}
+
 	public string Pref(string key)
 	{
 		string line = File.ReadAllLines(Path.Combine(DataPath, "PlayerPrefs.txt")).FirstOrDefault(l => l.StartsWith(key + "\t"));
